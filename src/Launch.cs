@@ -120,7 +120,7 @@ namespace LorleLia
 
         private void OnDestroy()
         {
-            harmony.UnpatchSelf();
+            harmony.UnpatchAll(harmony.Id);
         }
 
         /// <summary>
