@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using HarmonyLib;
+using LorleLia;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The example host starts the plug-in once in this process, with stubs' content, as the game runs it. The tests share
+// that world and run one after another.
+public class JobTests
+{
+    static readonly (GameObject manager, ObjectDB menuDB, ObjectDB worldDB, ZNetScene scene, Object[] content) world =
+        Host.start(typeof(Launch).Assembly.Location, Path.Combine(AppContext.BaseDirectory, "content.jsonc"));
+
+    static readonly string[] items = { "CultInsygnia", "CorruptedEitr", "FenringMeat", "FenringMeatCooked", "ArmorCultistChest", "ArmorCultistLegs", "CapeCultist", "CursedHand", "HelmetCultist" };
+
+    static bool patched(MethodBase method) => Harmony.GetPatchInfo(method)?.Owners.Contains(Launch.PluginGUID) == true;
+
+    [Fact]
+    public void Start_loads_the_bundle_and_patches_until_destroyed()
+    {
+        MethodBase[] methods = { AccessTools.Method(typeof(ObjectDB), "Awake"), AccessTools.Method(typeof(ObjectDB), "CopyOtherDB"), AccessTools.Method(typeof(ZNetScene), "Awake") };
+        Assert.NotNull(Launch.iconSpirit);
+        Assert.False(Launch.PrefabContainer.activeInHierarchy);
+        Assert.All(methods, method => Assert.True(patched(method)));
+
+        Object.Destroy(world.manager);
+        Assert.DoesNotContain(methods, patched);
+        // The other tests wake ObjectDBs through the patches.
+        new Harmony(Launch.PluginGUID).PatchAll(typeof(Launch).Assembly);
+    }
+
+    [Fact]
+    public void Items_and_the_set_effect_join_the_menu_and_world_ObjectDBs_once()
+    {
+        foreach (ObjectDB db in new[] { world.menuDB, world.worldDB })
+        {
+            Assert.All(items, name => Assert.Same(Assert.Single(db.m_items, item => item.name == name), db.GetItemPrefab(name)));
+            Assert.Contains(db.GetItemPrefab("CapeCultist").GetComponent<ItemDrop>().m_itemData.m_shared.m_setStatusEffect, db.m_StatusEffects);
+        }
+    }
+
+    [Fact]
+    public void An_ObjectDB_without_Amber_is_left_alone()
+    {
+        var holder = new GameObject("_NoAmber");
+        holder.SetActive(false);
+        ObjectDB db = holder.AddComponent<ObjectDB>();
+        db.m_items = world.content.OfType<GameObject>().Where(o => o.GetComponent<ItemDrop>() != null && o.name != "Amber").ToList();
+        db.m_recipes = world.content.OfType<Recipe>().ToList();
+        holder.SetActive(true);
+
+        Assert.Null(db.GetItemPrefab("CapeCultist"));
+        Assert.Equal(world.content.OfType<Recipe>(), db.m_recipes);
+        Assert.Empty(db.m_StatusEffects);
+    }
+
+    [Fact]
+    public void Recipes_join_the_world_with_their_stations_and_requirements()
+    {
+        Recipe recipe(string name) => Assert.Single(world.worldDB.m_recipes, r => r.name == name);
+        string[] requirements(Recipe r) => r.m_resources.Select(q => $"{q.m_resItem.name} {q.m_amount}/{q.m_amountPerLevel}").ToArray();
+        foreach (string name in new[] { "ArmorCultistChest", "ArmorCultistLegs", "CapeCultist", "CursedHand", "HelmetCultist", "CultInsygnia" })
+        {
+            Recipe r = recipe("Recipe_" + name);
+            Assert.Equal((name, 1, "piece_workbench", 2, "forge"), (r.m_item.name, r.m_amount, r.m_craftingStation.name, r.m_minStationLevel, r.m_repairStation.name));
+        }
+        Assert.Equal(new[] { "JuteRed 4/2", "WolfPelt 3/2", "CultInsygnia 5/3", "LeatherScraps 20/10" }, requirements(recipe("Recipe_ArmorCultistChest")));
+
+        Recipe eitr = recipe("Recipe_CorruptedEitr");
+        Assert.Equal(("Eitr", 3, "piece_magetable", 1), (eitr.m_item.name, eitr.m_amount, eitr.m_craftingStation.name, eitr.m_minStationLevel));
+        Assert.Equal(new[] { "Thistle 2/0", "DragonTear 1/0", "CorruptedEitr 5/0" }, requirements(eitr));
+    }
+}
