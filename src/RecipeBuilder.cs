@@ -10,7 +10,7 @@ namespace LorleLia {
         List<GameObject> newItems;
 
         string[] toRecipe = new string[] { "ArmorCultistChest", "ArmorCultistLegs", "CapeCultist", "CursedHand", "HelmetCultist", "CultInsygnia" };
-        string[] itemEditNames = new string[] { "SeekerAspic", "YggdrasilPorridge", "MagicallyStuffedShroom", "MushroomOmelette", "draugr_sword", "draugr_bow", "draugr_axe", "skeleton_bow", "skeleton_mace", "skeleton_sword2", "skeleton_bow2", "skeleton_sword2", "imp_fireball_attack", "Ghost_attack", "gd_king_shoot", "Greydwarf_shaman_attack", "GoblinKing_Beam", "GoblinShaman_attack_fireball" };
+        string[] itemEditNames = new string[] { "SeekerAspic", "YggdrasilPorridge", "MagicallyStuffedShroom", "MushroomOmelette", "draugr_sword", "draugr_bow", "draugr_axe", "skeleton_bow", "skeleton_mace", "skeleton_sword2", "skeleton_bow2", "skeleton_sword", "imp_fireball_attack", "Ghost_attack", "gd_king_shoot", "Greydwarf_shaman_attack", "GoblinKing_Beam", "GoblinShaman_attack_fireball" };
 
         public List<Recipe> recipes;
 
@@ -40,10 +40,10 @@ namespace LorleLia {
                 case "YggdrasilPorridge":
                     editFoodStat(gameObject, 120, 120, 150);
                     break;
-                case "StuffedMmushroom":
+                case "MagicallyStuffedShroom":
                     editFoodStat(gameObject, 110, 80, 150);
                     break;
-                case "MushroomOmlette":
+                case "MushroomOmelette":
                     editFoodStat(gameObject, 85, 150, 150);
                     break;
                 case "draugr_sword":
@@ -102,6 +102,7 @@ namespace LorleLia {
         public List<Recipe> createRecipes(List<GameObject> items, List<GameObject> newItems) {
             this.items = items;
             this.newItems = newItems;
+            editItems();
             // Throws NullReferenceException if "Hammer" is absent from items. Its build piece list
             // is cached in pieces, which FindStation calls here and in createCorruptedEitrRecipe
             // rely on, so this must run before them.

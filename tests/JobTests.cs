@@ -74,4 +74,20 @@ public class JobTests
         Assert.Equal(("Eitr", 3, "piece_magetable", 1), (eitr.m_item.name, eitr.m_amount, eitr.m_craftingStation.name, eitr.m_minStationLevel));
         Assert.Equal(new[] { "Thistle 2/0", "DragonTear 1/0", "CorruptedEitr 5/0" }, requirements(eitr));
     }
+
+    [Fact]
+    public void Item_edits_set_food_values_and_spirit_damage()
+    {
+        ItemDrop.ItemData.SharedData shared(string name) => world.worldDB.GetItemPrefab(name).GetComponent<ItemDrop>().m_itemData.m_shared;
+        (float, float, float) food(string name) => (shared(name).m_food, shared(name).m_foodStamina, shared(name).m_foodEitr);
+        Assert.Equal((125f, 60f, 150f), food("SeekerAspic"));
+        Assert.Equal((120f, 120f, 150f), food("YggdrasilPorridge"));
+        Assert.Equal((110f, 80f, 150f), food("MagicallyStuffedShroom"));
+        Assert.Equal((85f, 150f, 150f), food("MushroomOmelette"));
+
+        Assert.Equal(25f, shared("draugr_sword").m_damages.m_spirit);
+        Assert.Equal(10f, shared("skeleton_sword").m_damages.m_spirit);
+        // stubs/content.jsonc gives skeleton_mace 40 blunt.
+        Assert.Equal((20f, 60f), (shared("skeleton_mace").m_damages.m_spirit, shared("skeleton_mace").m_damages.m_blunt));
+    }
 }
