@@ -112,21 +112,26 @@ namespace UnityEngine
             return current;
         }
 
-        // Writes one asset as an entry of this format, under its name.
-        internal static string toText(Object asset)
+        // Writes assets in this format, each under its name, followed by the materials and other assets that are no
+        // GameObject that they point at.
+        internal static string toText(IEnumerable<Object> assets)
         {
+            var entries = assets.ToList();
             var text = new MemoryStream();
             using (var writer = new Utf8JsonWriter(text, new JsonWriterOptions { Indented = true }))
             {
                 writer.WriteStartObject();
-                writer.WritePropertyName(asset.name);
-                writeEntry(writer, asset);
+                for (int i = 0; i < entries.Count; i++)
+                {
+                    writer.WritePropertyName(entries[i].name);
+                    writeEntry(writer, entries[i], entries);
+                }
                 writer.WriteEndObject();
             }
             return Encoding.UTF8.GetString(text.ToArray());
         }
 
-        static void writeEntry(Utf8JsonWriter writer, Object asset)
+        static void writeEntry(Utf8JsonWriter writer, Object asset, List<Object> entries)
         {
             writer.WriteStartObject();
             if (asset is GameObject gameObject)
@@ -134,7 +139,7 @@ namespace UnityEngine
                 foreach (Component component in gameObject.components)
                 {
                     writer.WritePropertyName(component.GetType().Name);
-                    writeFields(writer, component);
+                    writeFields(writer, component, entries);
                 }
                 if (gameObject.transform.children.Count > 0)
                 {
@@ -142,7 +147,7 @@ namespace UnityEngine
                     foreach (Transform child in gameObject.transform.children)
                     {
                         writer.WritePropertyName(child.name);
-                        writeEntry(writer, child.gameObject);
+                        writeEntry(writer, child.gameObject, entries);
                     }
                     writer.WriteEndObject();
                 }
@@ -150,23 +155,23 @@ namespace UnityEngine
             else
             {
                 writer.WritePropertyName(asset.GetType().Name);
-                writeFields(writer, asset);
+                writeFields(writer, asset, entries);
             }
             writer.WriteEndObject();
         }
 
-        static void writeFields(Utf8JsonWriter writer, object target)
+        static void writeFields(Utf8JsonWriter writer, object target, List<Object> entries)
         {
             writer.WriteStartObject();
             foreach (FieldInfo field in fieldsOf(target.GetType()))
             {
                 writer.WritePropertyName(field.Name);
-                write(writer, field.GetValue(target));
+                write(writer, field.GetValue(target), entries);
             }
             writer.WriteEndObject();
         }
 
-        static void write(Utf8JsonWriter writer, object value)
+        static void write(Utf8JsonWriter writer, object value, List<Object> entries)
         {
             switch (value)
             {
@@ -174,6 +179,8 @@ namespace UnityEngine
                     writer.WriteNullValue();
                     break;
                 case Object asset:
+                    if (!(asset is GameObject || asset is Component || asset is Shader || entries.Contains(asset)))
+                        entries.Add(asset);
                     writer.WriteStringValue(asset.name);
                     break;
                 case string text:
@@ -194,11 +201,11 @@ namespace UnityEngine
                 case IEnumerable items:
                     writer.WriteStartArray();
                     foreach (object item in items)
-                        write(writer, item);
+                        write(writer, item, entries);
                     writer.WriteEndArray();
                     break;
                 default:
-                    writeFields(writer, value);
+                    writeFields(writer, value, entries);
                     break;
             }
         }
