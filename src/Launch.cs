@@ -46,6 +46,7 @@ namespace LorleLia
         private static List<StatusEffect> statusEffects = new List<StatusEffect>();
         public static RecipeBuilder recipeBuilder = new RecipeBuilder();
         public static MonsterManager monsterManager = new MonsterManager();
+        public static ShaderReplacment shaderReplacment = new ShaderReplacment();
         public static List<Recipe> recipes = new List<Recipe>();
         public static Sprite iconSpirit = null;
         /// <summary>
@@ -196,6 +197,11 @@ namespace LorleLia
 
                 GameObject vfx_Ulv = vfxList.Find((Predicate<GameObject>)(x => ((UnityEngine.Object)x).name == "staff_ulv_spawn"));
                 vfx_Ulv.GetComponent<SpawnAbility>().m_spawnPrefab[0] = ulvMinion;
+                // The game's shaders are loaded by now, so the bundle's own shaders are swapped for
+                // them before the vfx and prefabs join the scene.
+                shaderReplacment.findShadersByName();
+                foreach (GameObject newPrefab in vfxList.Concat(Launch.prefabs))
+                    shaderReplacment.ReplaceShadersInObject(newPrefab);
                 // Name checks keep repeated scene loads from adding duplicates. Note that
                 // createUlvMInion above adds a new Ulv_minion on every call.
                 foreach (GameObject newPrefab in vfxList)
@@ -302,9 +308,9 @@ namespace LorleLia
             GameObject ulv = __instance.m_prefabs.Find((Predicate<GameObject>)(x => ((UnityEngine.Object)x).name == "Ulv"));
             GameObject ulvMinion = cloneMe(ulv, "Ulv_minion");
             GameObject skMinion = __instance.m_prefabs.Find((Predicate<GameObject>)(x => ((UnityEngine.Object)x).name == "Skeleton_Friendly"));
-            // These food and health changes target the original Ulv prefab and not the clone,
-            // which was copied before they were made.
-            MonsterAI ulvMonsterAI = ulv.GetComponent<MonsterAI>();
+            // These food and health changes target the clone only; the wild Ulv stays as the
+            // game made it.
+            MonsterAI ulvMonsterAI = ulvMinion.GetComponent<MonsterAI>();
             addConsumeFood(ulvMonsterAI, __instance, "BugMeat");
             addConsumeFood(ulvMonsterAI, __instance, "ChickenMeat");
             addConsumeFood(ulvMonsterAI, __instance, "CookedBugMeat");
@@ -317,7 +323,7 @@ namespace LorleLia
             addConsumeFood(ulvMonsterAI, __instance, "CookedLoxMeat");
             addConsumeFood(ulvMonsterAI, __instance, "HareMeat");
             addConsumeFood(ulvMonsterAI, __instance, "LoxMeat");
-            ulv.GetComponent<Humanoid>().m_health = 300f;
+            ulvMinion.GetComponent<Humanoid>().m_health = 300f;
 
             Tameable ulvTameable = ulvMinion.AddComponent<Tameable>();
             Tameable skTameable = skMinion.GetComponent<Tameable>();

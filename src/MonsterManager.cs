@@ -34,6 +34,7 @@ namespace LorleLia
                     return;
                 }
                 changeMonsterDrops();
+                changeMonsterResistance();
             }
         }
         /// <summary>

@@ -90,4 +90,74 @@ public class JobTests
         // stubs/content.jsonc gives skeleton_mace 40 blunt.
         Assert.Equal((20f, 60f), (shared("skeleton_mace").m_damages.m_spirit, shared("skeleton_mace").m_damages.m_blunt));
     }
+
+    static GameObject prefab(string name) => Assert.Single(world.scene.m_prefabs, p => p.name == name);
+
+    [Fact]
+    public void Ulv_minion_is_a_tamed_fed_clone_that_the_staff_spawns()
+    {
+        GameObject minion = prefab("Ulv_minion"), ulv = prefab("Ulv");
+        Tameable tameable = minion.GetComponent<Tameable>(), skeleton = prefab("Skeleton_Friendly").GetComponent<Tameable>();
+        Assert.True(tameable.m_commandable && tameable.m_startsTamed);
+        Assert.Equal((skeleton.m_fedDuration, skeleton.m_tamingTime, skeleton.m_levelUpOwnerSkill, skeleton.m_levelUpFactor),
+            (tameable.m_fedDuration, tameable.m_tamingTime, tameable.m_levelUpOwnerSkill, tameable.m_levelUpFactor));
+        Assert.Same(skeleton.m_petEffect, tameable.m_petEffect);
+        Assert.Null(minion.GetComponent<CharacterDrop>());
+        Assert.Equal(300f, minion.GetComponent<Humanoid>().m_health);
+        Assert.Equal(12, minion.GetComponent<MonsterAI>().m_consumeItems.Count);
+        Assert.Same(minion, prefab("staff_ulv_spawn").GetComponent<SpawnAbility>().m_spawnPrefab[0]);
+
+        Assert.Equal(80f, ulv.GetComponent<Humanoid>().m_health);
+        Assert.Empty(ulv.GetComponent<MonsterAI>().m_consumeItems);
+        Assert.NotNull(ulv.GetComponent<CharacterDrop>());
+    }
+
+    [Fact]
+    public void The_iron_cooking_station_cooks_FenringMeat()
+    {
+        CookingStation.ItemConversion conversion = Assert.Single(prefab("piece_cookingstation_iron").GetComponent<CookingStation>().m_conversion);
+        Assert.Equal(("FenringMeat", "FenringMeatCooked", 40f), (conversion.m_from.name, conversion.m_to.name, conversion.m_cookTime));
+    }
+
+    [Fact]
+    public void Creatures_drop_the_plugins_resources_or_else_Wood()
+    {
+        CharacterDrop.Drop drop = Assert.Single(prefab("Fenring_Cultist").GetComponent<CharacterDrop>().m_drops, d => d.m_prefab.name == "CorruptedEitr");
+        Assert.Equal((2, 5, 0.7f, false), (drop.m_amountMin, drop.m_amountMax, drop.m_chance, drop.m_levelMultiplier));
+
+        var ulv = new GameObject("Ulv");
+        ulv.AddComponent<MonsterAI>();
+        CharacterDrop drops = ulv.AddComponent<CharacterDrop>();
+        var wood = new GameObject("Wood");
+        var scene = new System.Collections.Generic.List<GameObject> { ulv, wood };
+        new MonsterManager().setupMonsters(scene, scene);
+        Assert.Equal(3, drops.m_drops.Count);
+        Assert.All(drops.m_drops, d => Assert.Same(wood, d.m_prefab));
+    }
+
+    [Fact]
+    public void Creatures_immune_to_spirit_become_resistant_and_others_stay()
+    {
+        Assert.Equal(HitData.DamageModifier.Resistant, prefab("Fenring").GetComponent<Humanoid>().m_damageModifiers.m_spirit);
+        Assert.Equal(HitData.DamageModifier.Weak, prefab("Draugr").GetComponent<Humanoid>().m_damageModifiers.m_spirit);
+    }
+
+    [Fact]
+    public void The_bundles_shaders_become_the_games()
+    {
+        string shader(string name) => prefab(name).GetComponentsInChildren<MeshRenderer>()[0].sharedMaterials[0].shader.name;
+        Assert.All(items, name => Assert.Equal("Custom/Creature", shader(name)));
+        Assert.Equal("Particles/Standard Unlit2", shader("staff_ulv_spawn"));
+
+        var missing = new Shader { name = "Brivovel/Missing" };
+        var thing = new GameObject("thing");
+        thing.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material { shader = missing } };
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        new ShaderReplacment().ReplaceShadersInObject(thing);
+        Console.SetOut(console);
+        Assert.Same(missing, thing.GetComponent<MeshRenderer>().sharedMaterials[0].shader);
+        Assert.Contains("Shader not found Custom/Missing", log.ToString());
+    }
 }
