@@ -30,7 +30,7 @@ public static class Host
         var world = new GameObject("_GameMain");
         world.SetActive(false);
         ZNetScene scene = world.AddComponent<ZNetScene>();
-        scene.m_prefabs = prefabs.ToList();
+        scene.m_prefabs = prefabs;
         ObjectDB worldDB = world.AddComponent<ObjectDB>();
         worldDB.m_items = prefabs.Where(prefab => prefab.GetComponent<ItemDrop>() != null).ToList();
         worldDB.m_recipes = content.OfType<Recipe>().ToList();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -129,7 +130,7 @@ public class JobTests
         ulv.AddComponent<MonsterAI>();
         CharacterDrop drops = ulv.AddComponent<CharacterDrop>();
         var wood = new GameObject("Wood");
-        var scene = new System.Collections.Generic.List<GameObject> { ulv, wood };
+        var scene = new List<GameObject> { ulv, wood };
         new MonsterManager().setupMonsters(scene, scene);
         Assert.Equal(3, drops.m_drops.Count);
         Assert.All(drops.m_drops, d => Assert.Same(wood, d.m_prefab));
