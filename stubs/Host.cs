@@ -1,7 +1,8 @@
 // The example host: does the loader's part (BepInEx) and the game's part that the plug-in needs, and no more.
 // Usage: Stubs <plug-in DLL> [--content <bundle file>] [name ...]
 // It prints each named prefab, item, recipe or status effect as the world holds it, in the bundle format, with the
-// materials and status effects that they point at; with no names, the names of all that the plug-in added to the world's ObjectDB and ZNetScene.
+// materials and status effects that they point at; with no names, the names of all that the plug-in added to the
+// world's ObjectDB and ZNetScene.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,9 +64,15 @@ public static class Host
             foreach (Object added in world.Except(game.content))
                 Console.WriteLine(added.name);
         }
-        foreach (string name in names.Where(name => !world.Any(obj => obj.name == name)))
-            Console.WriteLine(name + " is not in the world");
-        List<Object> shown = names.SelectMany(name => world.Where(obj => obj.name == name).Take(1)).ToList();
+        var shown = new List<Object>();
+        foreach (string name in names)
+        {
+            Object found = world.FirstOrDefault(obj => obj.name == name);
+            if (found)
+                shown.Add(found);
+            else
+                Console.WriteLine(name + " is not in the world");
+        }
         if (shown.Count > 0)
             Console.WriteLine(AssetBundle.toText(shown));
         // The game quits.
