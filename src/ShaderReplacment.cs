@@ -154,7 +154,8 @@ namespace LorleLia
             if (name.Contains("Standard Surface"))
             {
                 toShader = name.Replace("Custom", "Particles");
-                toShader = toShader.Replace("Standard Surface2", "Standard Surface");
+                toShader = toShader.Replace("Standard Surface", "Standard Surface2");
+                toShader = toShader.Replace("Standard Surface22", "Standard Surface2");
             }
             if (name.Contains("Standard Unlit"))
             {

@@ -152,13 +152,14 @@ public class JobTests
 
         var missing = new Shader { name = "Brivovel/Missing" };
         var thing = new GameObject("thing");
-        thing.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material { shader = missing } };
+        thing.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material { shader = missing }, new Material { shader = new Shader { name = "Brivovel/Standard Surface" } } };
         TextWriter console = Console.Out;
         var log = new StringWriter();
         Console.SetOut(log);
         new ShaderReplacment().ReplaceShadersInObject(thing);
         Console.SetOut(console);
         Assert.Same(missing, thing.GetComponent<MeshRenderer>().sharedMaterials[0].shader);
+        Assert.Equal("Particles/Standard Surface2", thing.GetComponent<MeshRenderer>().sharedMaterials[1].shader.name);
         Assert.Contains("Shader not found Custom/Missing", log.ToString());
     }
 }
