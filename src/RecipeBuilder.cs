@@ -232,14 +232,13 @@ namespace LorleLia {
         }
 
         /// <summary>
-        /// The lookup searches only items, not newItems. A name missing there throws
-        /// NullReferenceException. m_recover lets the materials be returned when the item is taken
-        /// apart.
+        /// The lookup goes through FindItem, so the plug-in's own items in newItems are found too.
+        /// m_recover lets the materials be returned when the item is taken apart.
         /// </summary>
         private Piece.Requirement createReq(string name, int amount, int amountPerLevel) {
             Piece.Requirement req = new Piece.Requirement();
             req.m_recover = true;
-            ItemDrop resItem = items.Find(x => x.name == name).GetComponent<ItemDrop>();
+            ItemDrop resItem = FindItem(name).GetComponent<ItemDrop>();
             req.m_resItem = resItem;
             req.m_amount = amount;
             req.m_amountPerLevel = amountPerLevel;

@@ -74,6 +74,11 @@ public class JobTests
         Recipe eitr = recipe("Recipe_CorruptedEitr");
         Assert.Equal(("Eitr", 3, "piece_magetable", 1), (eitr.m_item.name, eitr.m_amount, eitr.m_craftingStation.name, eitr.m_minStationLevel));
         Assert.Equal(new[] { "Thistle 2/0", "DragonTear 1/0", "CorruptedEitr 5/0" }, requirements(eitr));
+
+        // The game's list lacks the plug-in's CorruptedEitr, which only the new-item list holds.
+        List<GameObject> game = world.worldDB.m_items.Where(i => new[] { "Hammer", "Thistle", "DragonTear", "Eitr", "Wood" }.Contains(i.name)).ToList();
+        Recipe own = Assert.Single(new RecipeBuilder().createRecipes(game, new List<GameObject> { world.worldDB.GetItemPrefab("CorruptedEitr") }));
+        Assert.Equal(requirements(eitr), requirements(own));
     }
 
     [Fact]
