@@ -286,7 +286,8 @@ namespace LorleLia
             if ((bool)(UnityEngine.Object)cooking)
             {
                 CookingStation cookingStation = cooking.GetComponent<CookingStation>();
-                cookingStation.m_conversion.Add(itemConversion);
+                if (!cookingStation.m_conversion.Exists(x => x.m_from == itemConversion.m_from))
+                    cookingStation.m_conversion.Add(itemConversion);
             }
         }
 
@@ -400,9 +401,9 @@ namespace LorleLia
             if (!IsObjectDBValid()) return;
             if (status != null)
             {
-                // Deduplication here uses the object's GetHashCode. The check is made against what
-                // GetStatusEffect returns for that value.
-                if (ObjectDB.instance.GetStatusEffect(status.GetHashCode()) == null)
+                // GetStatusEffect looks effects up by the stable hash of their name, so an effect
+                // that is already registered is not added again.
+                if (ObjectDB.instance.GetStatusEffect(status.name.GetStableHashCode()) == null)
                 {
                     ObjectDB.instance.m_StatusEffects.Add(status);
                     Debug.Log(status.name + " - Status Added to the Game");
