@@ -101,7 +101,7 @@ namespace LorleLia
             return clone;
 
         }
-        private readonly Harmony harmony = new Harmony("brivovel.beldevio.LorleLia");
+        private readonly Harmony harmony = new Harmony(PluginGUID);
         private void Awake()
         {
             init();
@@ -187,7 +187,7 @@ namespace LorleLia
             /// </summary>
             public static void Prefix(ZNetScene __instance)
             {
-                if ((UnityEngine.Object)__instance == (UnityEngine.Object)null)
+                if (__instance == null)
                     return;
 
                 // The minion has to exist before the vfx lookup, because the spawn ability's first
@@ -195,7 +195,7 @@ namespace LorleLia
                 GameObject ulvMinion = createUlvMInion(__instance);
                 
 
-                GameObject vfx_Ulv = vfxList.Find((Predicate<GameObject>)(x => ((UnityEngine.Object)x).name == "staff_ulv_spawn"));
+                GameObject vfx_Ulv = vfxList.Find(x => x.name == "staff_ulv_spawn");
                 vfx_Ulv.GetComponent<SpawnAbility>().m_spawnPrefab[0] = ulvMinion;
                 // The game's shaders are loaded by now, so the bundle's own shaders are swapped for
                 // them before the vfx and prefabs join the scene.
@@ -205,11 +205,11 @@ namespace LorleLia
                 // Name checks keep repeated scene loads from adding duplicates. Note that
                 // createUlvMInion above adds a new Ulv_minion on every call.
                 foreach (GameObject newPrefab in vfxList)
-                    if (!(bool)(UnityEngine.Object)__instance.m_prefabs.Find((Predicate<GameObject>)(x => ((UnityEngine.Object)x).name == ((UnityEngine.Object)newPrefab).name)))
+                    if (!__instance.m_prefabs.Find(x => x.name == newPrefab.name))
                         __instance.m_prefabs.Add(newPrefab);
 
                 foreach (GameObject newPrefab in Launch.prefabs)
-                    if (!(bool)(UnityEngine.Object)__instance.m_prefabs.Find((Predicate<GameObject>)(x => ((UnityEngine.Object)x).name == ((UnityEngine.Object)newPrefab).name)))
+                    if (!__instance.m_prefabs.Find(x => x.name == newPrefab.name))
                         __instance.m_prefabs.Add(newPrefab);
                 // The cooking hook and the loot changes both look up the mod's prefabs by name in
                 // m_prefabs, so they have to run after those prefabs are added.
@@ -248,9 +248,9 @@ namespace LorleLia
                 newVFX.SetActive(true);
                 vfxList.Add(newVFX);
             }
-            foreach (string resoureName in resourceNames)
+            foreach (string resourceName in resourceNames)
             {
-                GameObject newResource = assetBundle.LoadAsset<GameObject>("Assets/Custom/BrivovelFenringCultist/" + resoureName + ".prefab");
+                GameObject newResource = assetBundle.LoadAsset<GameObject>("Assets/Custom/BrivovelFenringCultist/" + resourceName + ".prefab");
                 newResource.SetActive(true);
                 prefabs.Add(newResource);
             }
@@ -283,7 +283,7 @@ namespace LorleLia
             itemConversion.m_to = zNetScene.m_prefabs.Find(x => x.name == "FenringMeatCooked").GetComponent<ItemDrop>();
             // The value is in seconds, so one piece of meat cooks in 40 s.
             itemConversion.m_cookTime = 40f;
-            if ((bool)(UnityEngine.Object)cooking)
+            if (cooking)
             {
                 CookingStation cookingStation = cooking.GetComponent<CookingStation>();
                 if (!cookingStation.m_conversion.Exists(x => x.m_from == itemConversion.m_from))
@@ -306,9 +306,9 @@ namespace LorleLia
         /// </summary>
         public static GameObject createUlvMInion(ZNetScene __instance)
         {
-            GameObject ulv = __instance.m_prefabs.Find((Predicate<GameObject>)(x => ((UnityEngine.Object)x).name == "Ulv"));
+            GameObject ulv = __instance.m_prefabs.Find(x => x.name == "Ulv");
             GameObject ulvMinion = cloneMe(ulv, "Ulv_minion");
-            GameObject skMinion = __instance.m_prefabs.Find((Predicate<GameObject>)(x => ((UnityEngine.Object)x).name == "Skeleton_Friendly"));
+            GameObject skMinion = __instance.m_prefabs.Find(x => x.name == "Skeleton_Friendly");
             // These food and health changes target the clone only; the wild Ulv stays as the
             // game made it.
             MonsterAI ulvMonsterAI = ulvMinion.GetComponent<MonsterAI>();
@@ -355,7 +355,7 @@ namespace LorleLia
         /// </summary>
         private static bool IsObjectDBValid()
         {
-            return ObjectDB.instance != null && ObjectDB.instance.m_items.Count != 0 && ObjectDB.instance.m_recipes.Count != 0 && (UnityEngine.Object)ObjectDB.instance.GetItemPrefab("Amber") != (UnityEngine.Object)null;
+            return ObjectDB.instance != null && ObjectDB.instance.m_items.Count != 0 && ObjectDB.instance.m_recipes.Count != 0 && ObjectDB.instance.GetItemPrefab("Amber") != null;
         }
 
         private static void AddRecipe(Recipe recipe)
@@ -365,10 +365,10 @@ namespace LorleLia
             var removed = ObjectDB.instance.m_recipes.RemoveAll(x => x.name == recipe.name);
             if (removed > 0)
             {
-                Debug.Log(string.Format("Recipe ({0}): {1} instances removed.", (object)recipe.name, (object)removed));
+                Debug.Log(string.Format("Recipe ({0}): {1} instances removed.", recipe.name, removed));
             }
             ObjectDB.instance.m_recipes.Add(recipe);
-            Debug.Log(("Recipe (" + recipe.name + ") " + " added."));
+            Debug.Log("Recipe (" + recipe.name + ") " + " added.");
         }
 
         private static void AddNewPrefab(GameObject newPrefab)
