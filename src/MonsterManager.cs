@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,7 +7,7 @@ namespace LorleLia
     {
         private List<GameObject> monsters;
         private List<GameObject> list;
-        private List<GameObject> list2;
+        private List<GameObject> newItemList;
 
         /// <summary>
         /// Both arguments may be the same list. Item lookups search list first and then
@@ -19,18 +18,18 @@ namespace LorleLia
             if (list == null)
             {
                 
-                Debug.LogWarning((object)"I DID NOT FOUND PREFAB LIST!");
+                Debug.LogWarning("I DID NOT FOUND PREFAB LIST!");
             }
             else
             {
                 this.list = list;
-                this.list2 = newItemList;
-                this.monsters = list.FindAll((Predicate<GameObject>)(x => (UnityEngine.Object)x.GetComponent<MonsterAI>() != (UnityEngine.Object)null));
+                this.newItemList = newItemList;
+                this.monsters = list.FindAll(x => x.GetComponent<MonsterAI>() != null);
                 // FindAll returns an empty list, never null, so an empty scene still reaches
                 // changeMonsterDrops, which then finds no targets.
                 if (this.monsters == null)
                 {
-                    Debug.LogWarning((object)"I DID NOT FOUND ANY MONSTERS!");
+                    Debug.LogWarning("I DID NOT FOUND ANY MONSTERS!");
                     return;
                 }
                 changeMonsterDrops();
@@ -38,8 +37,7 @@ namespace LorleLia
             }
         }
         /// <summary>
-        /// These fields are not used by the code shown. changeMonsterDrops uses its own local names
-        /// array.
+        /// These fields are not used. changeMonsterDrops uses its own local names array.
         /// </summary>
         private string[] names = new string[0];
         private string[] thiefName = new string[]
@@ -72,8 +70,8 @@ namespace LorleLia
 
             foreach (string name in names)
             {
-                GameObject monster = this.monsters.Find((Predicate<GameObject>)(x => x.name == name));
-                if ((UnityEngine.Object)monster != (UnityEngine.Object)null)
+                GameObject monster = this.monsters.Find(x => x.name == name);
+                if (monster != null)
                     monsterLootChange(monster);
             }
 
@@ -111,22 +109,20 @@ namespace LorleLia
 
         private void addItemToLootTable(GameObject monster, string itemName, int amountMin, int amountMax, float chance)
         {
-            CharacterDrop comp = monster.GetComponent<CharacterDrop>();
-            CharacterDrop.Drop drop1 = new CharacterDrop.Drop();
-            drop1.m_amountMin = amountMin;
-            drop1.m_amountMax = amountMax;
-            drop1.m_chance = chance;
+            CharacterDrop characterDrop = monster.GetComponent<CharacterDrop>();
+            CharacterDrop.Drop drop = new CharacterDrop.Drop();
+            drop.m_amountMin = amountMin;
+            drop.m_amountMax = amountMax;
+            drop.m_chance = chance;
             // With the level multiplier off, the amounts do not scale with the creature's star
             // level.
-            drop1.m_levelMultiplier = false;
+            drop.m_levelMultiplier = false;
             // A missing item falls back to Wood, so a misspelled name adds a Wood drop and does
             // not fail.
-            GameObject element = this.FindItem(itemName);
-            drop1.m_prefab = element;
+            drop.m_prefab = this.FindItem(itemName);
             // Drops are appended, so every call to setupMonsters adds another copy of each entry
             // to the shared prefab.
-            comp.m_drops.Add(drop1);
-            return;
+            characterDrop.m_drops.Add(drop);
         }
 
         private void changeMonsterResistance()
@@ -134,7 +130,7 @@ namespace LorleLia
             foreach (var monster in monsters)
             {
                 Humanoid humanoid = monster.GetComponent<Humanoid>();
-                if ((UnityEngine.Object)humanoid != (UnityEngine.Object)null)
+                if (humanoid != null)
                     changeResistanceForException(humanoid);
             }
         }
@@ -145,27 +141,27 @@ namespace LorleLia
         /// </summary>
         private GameObject FindItem(string name)
         {
-            GameObject element = this.list.Find((Predicate<GameObject>)(x => x.name == name));
-            if ((UnityEngine.Object)element == (UnityEngine.Object)null)
+            GameObject element = this.list.Find(x => x.name == name);
+            if (element == null)
             {
-                element = this.list2.Find((Predicate<GameObject>)(x => x.name == name));
-                if ((UnityEngine.Object)element != (UnityEngine.Object)null)
+                element = this.newItemList.Find(x => x.name == name);
+                if (element != null)
                     return element;
-                Debug.LogWarning((object)("Item Not Found - " + name + ", Replaced With Wood"));
-                return this.list.Find((Predicate<GameObject>)(x => x.name == "Wood"));
+                Debug.LogWarning("Item Not Found - " + name + ", Replaced With Wood");
+                return this.list.Find(x => x.name == "Wood");
             }
-            if (!((UnityEngine.Object)element == (UnityEngine.Object)null))
+            if (element != null)
                 return element;
-            Debug.LogWarning((object)("Item Not Found - " + name + ", Replaced With Wood"));
-            return this.list.Find((Predicate<GameObject>)(x => x.name == "Wood"));
+            Debug.LogWarning("Item Not Found - " + name + ", Replaced With Wood");
+            return this.list.Find(x => x.name == "Wood");
         }
 
         private CraftingStation FindStation(string name)
         {
             GameObject gameObject = this.FindItem(name);
-            if ((UnityEngine.Object)gameObject != (UnityEngine.Object)null)
+            if (gameObject != null)
                 return gameObject.GetComponent<CraftingStation>();
-            return (CraftingStation)null;
+            return null;
         }
 
         private void changeResistanceForException(Humanoid humanoid)
