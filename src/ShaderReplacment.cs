@@ -73,7 +73,7 @@ namespace LorleLia
             foreach (string shadName in this.shaderlist)
             {
                 Shader shader = Shader.Find(shadName);
-                if ((UnityEngine.Object)shader != (UnityEngine.Object)null)
+                if (shader != null)
                     this.shaders.Add(shader);
 
             }
@@ -89,12 +89,12 @@ namespace LorleLia
         public void ReplaceShadersInObject(GameObject gameObject)
         {
          
-            if ((UnityEngine.Object)gameObject == (UnityEngine.Object)null)
+            if (gameObject == null)
                 return;
-            Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer>();
-            if (componentsInChildren == null || componentsInChildren.Length == 0)
+            Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer>();
+            if (renderers == null || renderers.Length == 0)
                 return;
-            foreach (Renderer renderer in componentsInChildren)
+            foreach (Renderer renderer in renderers)
             {
                 Material[] sharedMaterials = renderer.sharedMaterials;
                 if (sharedMaterials != null && sharedMaterials.Length != 0)
@@ -106,12 +106,12 @@ namespace LorleLia
         {
             foreach (Material material in shared)
             {
-                if ((UnityEngine.Object)material == (UnityEngine.Object)null)
+                if (material == null)
                     continue;
                 Shader shader = material.shader;
-                if ((UnityEngine.Object)shader == (UnityEngine.Object)null)
+                if (shader == null)
                     continue;
-                string name = ((UnityEngine.Object)shader).name;
+                string name = shader.name;
                 if (name == "Standard")
                     continue;
                 // Only shaders whose name contains Brivovel are remapped. All others, including
@@ -130,9 +130,9 @@ namespace LorleLia
             String toShader = shaderName.Replace("Brivovel", "Custom");
             toShader = this.checkNaming(toShader);
             Shader newShader = Shader.Find(toShader);
-            if ((UnityEngine.Object)newShader == (UnityEngine.Object)null)
+            if (newShader == null)
             {
-                Debug.LogWarning((object)("Shader not found " + toShader));
+                Debug.LogWarning("Shader not found " + toShader);
             }
             else
                 material.shader = newShader;
