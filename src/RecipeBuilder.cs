@@ -238,8 +238,7 @@ namespace LorleLia {
         private Piece.Requirement createReq(string name, int amount, int amountPerLevel) {
             Piece.Requirement req = new Piece.Requirement();
             req.m_recover = true;
-            ItemDrop resItem = FindItem(name).GetComponent<ItemDrop>();
-            req.m_resItem = resItem;
+            req.m_resItem = FindItem(name).GetComponent<ItemDrop>();
             req.m_amount = amount;
             req.m_amountPerLevel = amountPerLevel;
             return req;
